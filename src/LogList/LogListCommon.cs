@@ -55,7 +55,7 @@ namespace LogListCommon
 		{
 			get
 			{
-				if ((Fields & LogDefs.RF_DATE) == 0)
+				if ((Fields & LogDefs.RecordFields.RF_DATE) == 0)
 					return 0;
 				else if (CurrentRecordIndex >= 0 && CurrentRecordIndex < Records.Length)
 					return Records[CurrentRecordIndex].data[0];
@@ -67,7 +67,7 @@ namespace LogListCommon
 		{
 			get
 			{
-				if ((Fields & LogDefs.RF_DATE) == 0)
+				if ((Fields & LogDefs.RecordFields.RF_DATE) == 0)
 					return 0;
 				else if (CurrentRecordIndex >= 0 && CurrentRecordIndex < Records.Length)
 					return Records[CurrentRecordIndex].data[1];
@@ -138,8 +138,8 @@ namespace LogListCommon
 		{
 			uint n = fields;
 			ushort c = 0;
-			if ((fields & LogDefs.RF_DATE) != 0) c += 1;
-			if ((fields & LogDefs.RF_HOURS) != 0) c += 1;
+			if ((fields & LogDefs.RecordFields.RF_DATE) != 0) c += 1;
+			if ((fields & LogDefs.RecordFields.RF_HOURS) != 0) c += 1;
 			while (n != 0)
 			{
 				n = n & (n - 1);
@@ -499,17 +499,17 @@ namespace LogListCommon
 		public virtual string RecordHeaderString()
 		{
 			string s = "";
-			if ((Fields & LogDefs.RF_DATE) != 0)
+			if ((Fields & LogDefs.RecordFields.RF_DATE) != 0)
 				s += "      Date     Time ";
-			if ((Fields & LogDefs.RF_HOURS) != 0)
+			if ((Fields & LogDefs.RecordFields.RF_HOURS) != 0)
 				s += " Xray hours ";
-			if ((Fields & LogDefs.RF_TABLE) != 0)
+			if ((Fields & LogDefs.RecordFields.RF_TABLE) != 0)
 				s += "  Table ";
-			if ((Fields & LogDefs.RF_KVMA) != 0)
+			if ((Fields & LogDefs.RecordFields.RF_KVMA) != 0)
 				s += "F M      kV ";
-			if ((Fields & LogDefs.RF_MA) != 0)
+			if ((Fields & LogDefs.RecordFields.RF_MA) != 0)
 				s += "      mA ";
-			if ((Fields & LogDefs.RF_ERROR) != 0)
+			if ((Fields & LogDefs.RecordFields.RF_ERROR) != 0)
 				s += "No.   # Description ";
 			return s;
 		}
@@ -521,16 +521,16 @@ namespace LogListCommon
 			if ((Fields & 128) != 0)
 			{
 				ushort offset = 0;
-				if ((Fields & LogDefs.RF_DATE) != 0) offset += 2;
-				if ((Fields & LogDefs.RF_HOURS) != 0) offset += 2;
-				if ((Fields & LogDefs.RF_TABLE) != 0) offset++;
-				if ((Fields & LogDefs.RF_KVMA) != 0) offset++;
-				if ((Fields & LogDefs.RF_MA) != 0) offset++;
-				if ((Fields & LogDefs.RF_ERROR) != 0) offset++;
+				if ((Fields & LogDefs.RecordFields.RF_DATE) != 0) offset += 2;
+				if ((Fields & LogDefs.RecordFields.RF_HOURS) != 0) offset += 2;
+				if ((Fields & LogDefs.RecordFields.RF_TABLE) != 0) offset++;
+				if ((Fields & LogDefs.RecordFields.RF_KVMA) != 0) offset++;
+				if ((Fields & LogDefs.RecordFields.RF_MA) != 0) offset++;
+				if ((Fields & LogDefs.RecordFields.RF_ERROR) != 0) offset++;
 				afpref = lr.data[offset];
 			}
 			ldata = 0;
-			if ((Fields & LogDefs.RF_DATE) != 0)
+			if ((Fields & LogDefs.RecordFields.RF_DATE) != 0)
 			{
 				s += (string.Format("{0,2:#0}", lr.data[ldata] & 0x1F));
 				s += "/";
@@ -541,7 +541,7 @@ namespace LogListCommon
 				s += Time((ushort)((lr.data[ldata] >> 11) & 0x1F), (ushort)((lr.data[ldata] >> 5) & 0x3F), (ushort)((lr.data[ldata++] & 0x1F) * 2));
 				s += " ";
 			}
-			if ((Fields & LogDefs.RF_HOURS) != 0)
+			if ((Fields & LogDefs.RecordFields.RF_HOURS) != 0)
 			{
 				s += (string.Format("{0,5:####0}:", lr.data[ldata++]));
 				s += ((lr.data[ldata] / 600).ToString("00"));
@@ -549,7 +549,7 @@ namespace LogListCommon
 				s += (((lr.data[ldata++] % 600) / 10).ToString("00"));
 				s += " ";
 			}
-			if ((Fields & LogDefs.RF_TABLE) != 0)
+			if ((Fields & LogDefs.RecordFields.RF_TABLE) != 0)
 			{
 				ushort tmp = (ushort)((lr.data[ldata] >> 2) + ((afpref & 0x1) << 14));
 				s += string.Format("{0,3:##0}", tmp >> 8);
@@ -557,7 +557,7 @@ namespace LogListCommon
 				s += (lr.data[ldata] & 0x2) != 0 ? "B " : "U ";
 				s += (lr.data[ldata++] & 1) != 0 ? "F " : "B ";
 			}
-			if ((Fields & LogDefs.RF_KVMA) != 0)
+			if ((Fields & LogDefs.RecordFields.RF_KVMA) != 0)
 			{
 				ushort tmp = lr.data[ldata++];
 				ushort kv = (ushort)(tmp >> 3);
@@ -568,7 +568,7 @@ namespace LogListCommon
 				s += (kv % 10).ToString("0");
 				s += "kV ";
 			}
-			if ((Fields & LogDefs.RF_MA) != 0)
+			if ((Fields & LogDefs.RecordFields.RF_MA) != 0)
 			{
 				ushort i = lr.data[ldata++];
 				s += string.Format("{0,3:##0}", i / 100);
@@ -576,7 +576,7 @@ namespace LogListCommon
 				s += (i % 100).ToString("00");
 				s += "mA ";
 			}
-			if ((Fields & LogDefs.RF_ERROR) != 0)
+			if ((Fields & LogDefs.RecordFields.RF_ERROR) != 0)
 			{
 				ushort n = lr.data[ldata++];
 				s += string.Format("{0,3:##0} {1,3:##0} ", n & 0xFF, n >> 8);
@@ -592,8 +592,8 @@ namespace LogListCommon
 		{
 			uint fields = Fields & 254;
 			ushort n = 0;
-			if ((Fields & LogDefs.RF_DATE) != 0) n += 1;
-			if ((Fields & LogDefs.RF_HOURS) != 0) n += 1;
+			if ((Fields & LogDefs.RecordFields.RF_DATE) != 0) n += 1;
+			if ((Fields & LogDefs.RecordFields.RF_HOURS) != 0) n += 1;
 			while (fields != 0)
 			{
 				fields = fields & (fields - 1);

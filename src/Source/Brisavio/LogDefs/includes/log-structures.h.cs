@@ -150,6 +150,19 @@ namespace LogDefs
     }
 
     /// <summary>
+    /// The common record fields of LogFieldBits, as masks of a log's Fields
+    /// </summary>
+    public class RecordFields
+    {
+        public const uint RF_DATE = (uint)LogFieldBits.ELLADOR_LOG_HAS_TIME;
+        public const uint RF_HOURS = (uint)LogFieldBits.ELLADOR_LOG_HAS_POWER_ON_TIME;
+        public const uint RF_TABLE = (uint)LogFieldBits.ELLADOR_LOG_HAS_TABLE_ID;
+        public const uint RF_KVMA = (uint)LogFieldBits.ELLADOR_LOG_HAS_VOLTAGE;
+        public const uint RF_MA = (uint)LogFieldBits.ELLADOR_LOG_HAS_CURRENT;
+        public const uint RF_ERROR = (uint)LogFieldBits.ELLADOR_LOG_HAS_ERROR_NUMBER;
+    }
+
+    /// <summary>
     /// Possible WarmupTypeWord values
     /// </summary>
     [Flags]
