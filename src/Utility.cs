@@ -23,7 +23,7 @@ namespace LandaNix
 
             Directory.CreateDirectory(ProfileDir);
 
-            UtilityProfilePath = Path.Combine(appDataPath, "Ellador\\Utility.xml");
+            UtilityProfilePath = Path.Combine(ProfileDir, "Utility.xml");
 
             try
             {

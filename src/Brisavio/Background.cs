@@ -309,7 +309,7 @@ namespace BackgroundTask
 
                 var lines = s.Split(new char[] { ',' });
                 if (lines.Length != 3) {
-                    new Exception("Bad top level description");
+                    throw new Exception("Bad top level description");
                 }
                 uint loglist = Convert.ToUInt32(lines[2]);
 
