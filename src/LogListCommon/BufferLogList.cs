@@ -184,6 +184,7 @@ namespace LogListCommon
             var extraLog = MainNamespace.MainForm.ExtraTraceLog;
             if (extraLog != null)
             {
+                int shownRecordIndex = CurrentRecordIndex;
                 if (LogListCommon.UnitsForDisplay == 0 && extraLog.UnitsName == UnitsName)
                 {
                     // rescale the overlay trace into this trace's units
@@ -197,6 +198,7 @@ namespace LogListCommon
                 {
                     extraLog.DrawTrace(g, GreenPen, MainNamespace.MainForm.ExtraTraceRecordIndex, LogListCommon.RangeOfDisplay, LogListCommon.BaseOfDisplay);
                 }
+                SelectRecord(shownRecordIndex);     // the overlay may be another record of this log
             }
         }
 
