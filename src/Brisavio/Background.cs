@@ -359,9 +359,7 @@ namespace BackgroundTask
                     }
                 }
 
-                ParameterList.ReadFileLogHeader(f, s);
-
-                ParameterList.ReadFileRecords(f);
+                ParameterList.ReadFile(f, s);
 
                 ParameterList.SortLines();
 

@@ -1154,7 +1154,7 @@ MessageKey.FromSequence(0) // end of list
 				return false;
 			LogRecord linefor = FindLineForCode(MessageKey.FromProgram(1101));
 			if (linefor != null)
-				linefor.data[1] = (ushort)(ExtendedCalibration ? 1 : 0);
+				ExtendedCalibration = (linefor.data[1] & 0x01) != 0;
 			else ExtendedCalibration = false;
 			return true;
 		}
