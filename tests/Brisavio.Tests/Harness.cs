@@ -29,7 +29,7 @@ namespace Brisavio.Tests
         public Harness()
         {
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            Port = new ElladorDevice.Device(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.txt")).Listen(0);
+            Port = StartDevice();
             ZenraZo.ElladorProfile.GetProfile();
             ZenraZo.ElladorProfile.WriteZenraZotring("COMMS_TYPE", "1");
             ZenraZo.ElladorProfile.WriteZenraZotring("IP1", "127");
@@ -39,6 +39,14 @@ namespace Brisavio.Tests
             ZenraZo.ElladorProfile.WriteZenraZotring("PORT_NUMBER", Port.ToString());
             Form = new MainForm();
             Form.Show();
+        }
+
+        /// <summary>
+        /// Starts a device stand-in with the data of stubs/ElladorDevice/device.txt; gives its port
+        /// </summary>
+        public static int StartDevice()
+        {
+            return new ElladorDevice.Device(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.txt")).Listen(0);
         }
 
         public T Find<T>(string name) where T : Control

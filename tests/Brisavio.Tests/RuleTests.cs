@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using ComPorts;
 using LogListCommon;
 using LogListInterfaces;
@@ -15,8 +14,7 @@ namespace Brisavio.Tests
     {
         static ComPort Device()
         {
-            int port = new ElladorDevice.Device(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.txt")).Listen(0);
-            return new ComPort(ElladorDeviceType.DEVICE_NONE, "127.0.0.1", port);
+            return new ComPort(ElladorDeviceType.DEVICE_NONE, "127.0.0.1", Harness.StartDevice());
         }
 
         [Fact]
