@@ -141,6 +141,25 @@ namespace Brisavio.Tests
                 Assert.Equal(samples.Max() - samples.Min() + 1, log.DisplayRange);
                 Assert.True(Marked(Draw(log), 0, 0, 0.7, 0.25) > 0, "blow-up does not fill the graph");
                 h.Find<ComboBox>("RangeBox").SelectedIndex = 0;
+
+                // the mA buffers are 100 Hz: smoothing averages a tenth of a second of samples
+                h.Show("mA Cathode");
+                LogListInterface current = MainForm.DisplayedLog;
+                Bitmap unsmoothed = Draw(current);
+                h.Find<CheckBox>("SmoothingBox").Checked = true;
+                Bitmap smoothed = Draw(current);
+                Assert.True(Marked(smoothed, 0, 0.25, 0.7, 0.8) > 100, "no smoothed trace");
+                Assert.NotEqual(Pixels(unsmoothed), Pixels(smoothed));
+
+                // new data is shown as a plain graph in units, and the controls say so
+                h.Find<ComboBox>("DisplayTypeBox").SelectedIndex = 1;
+                h.Find<ComboBox>("UnitsBox").SelectedIndex = 1;
+                h.Download();
+                Assert.Equal(0, h.Find<ComboBox>("DisplayTypeBox").SelectedIndex);
+                Assert.Equal(0, h.Find<ComboBox>("UnitsBox").SelectedIndex);
+                Assert.False(h.Find<CheckBox>("SmoothingBox").Checked);
+                h.Show("kV Cathode");
+                Assert.Equal(Pixels(graph), Pixels(Draw(MainForm.DisplayedLog)));
             }
         }
 

@@ -193,6 +193,8 @@ namespace MainNamespace
             LinkedLogs.Items.Clear();
             GraphSettings.Enabled = false;
             GraphPanel.Visible = false;
+            DisplayTypeBox.SelectedIndex = UnitsBox.SelectedIndex = 0;
+            SmoothingBox.Checked = false;
             LogList.Items.Clear();
             foreach (LogListInterface log in data.loglist)
                 LogList.Items.Add(log);
