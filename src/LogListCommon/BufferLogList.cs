@@ -144,8 +144,8 @@ namespace LogListCommon
 
         public override string RecordString(LogListInterfaces.LogRecord lr)
         {
-            string frequency = (Fields & 256u) != 0 ? string.Format(" {0}Hz", Hz) : "";
-            return (RecordIndex + 1).ToString() + " " + base.RecordString(lr) + frequency;
+            string frequency = (Fields & 256u) != 0 ? string.Format(" {0}Hz", lr.data[StartOfCustomData(lr)]) : "";
+            return (System.Array.IndexOf(Records, lr) + 1).ToString() + " " + base.RecordString(lr) + frequency;
         }
 
         public override void DrawLogGraph(Graphics g, Rectangle r)
@@ -726,7 +726,7 @@ namespace LogListCommon
         public override string RecordString(LogListInterfaces.LogRecord lr)
         {
             ushort offset = StartOfCustomData(lr);
-            return (RecordIndex + 1).ToString() + " " + base.RecordString(lr) + string.Format(" Port {0}", lr.data[offset]);
+            return (System.Array.IndexOf(Records, lr) + 1).ToString() + " " + base.RecordString(lr) + string.Format(" Port {0}", lr.data[offset]);
         }
     }
 

@@ -68,7 +68,7 @@ namespace Brisavio.Tests
                 Assert.Equal(new[] { "    7 11 Generator over kV", "    3 4 Over kV from generator", "    2 64 System has reset", "    1 20 No Generator present signal seen" },
                     h.Show("Error Frequency"));
                 Assert.Equal("21/10/2026 16:45:10 Clear all logs", h.Show("Activity Log")[0]);
-                Assert.Equal(2, h.Show("kV Cathode").Length);
+                Assert.Equal(new[] { "1  6/11/2026 14:12:30  1000Hz", "2  5/11/2026 10:30:00  1000Hz" }, h.Show("kV Cathode"));
                 Assert.Equal(2, h.Show("mA Cathode").Length);
             }
         }
