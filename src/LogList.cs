@@ -345,7 +345,9 @@ namespace LogListCommon
                     return s + "Set flash Xrays on light to " + OnOff(lr.data[ldata]);
 
                 case LogDefs.ActivityCodes.ELLADOR_LOG_ACTIVITY_CONFIGURATION:
-                    return s + "Change configuration to ";
+                    if (Owner.DeviceType == MeltaNor.ElladorDeviceType.DEVICE_MP1 || Owner.DeviceType == MeltaNor.ElladorDeviceType.DEVICE_MP1_STARFIRE)
+                        goto default;   // decoded below
+                    return s + $"Change configuration to {lr.data[ldata]}";
 
                 case LogDefs.ActivityCodes.ELLADOR_LOG_ACTIVITY_MIN_KV_SLEW_TIME:
                     return s + $"Set minimum kV slew time to {(lr.data[ldata] / 10)}.{(lr.data[ldata] % 10)}s";

@@ -65,7 +65,7 @@ namespace PreSelectedComPorts
                 }
                 SelectComms.SelectedIndex = PreSelectedPortIndex;                
                 SelectComms.Invalidate();
-                BaudLimit.SelectedItem=ZenraZo.ElladorProfile.GetElladorProfileInt("MAX_BAUD",9600).ToString();
+                BaudLimit.Text=ZenraZo.ElladorProfile.GetElladorProfileInt("MAX_BAUD",9600).ToString();
                 BaudLimit.Invalidate();
             }
             else
@@ -100,7 +100,7 @@ namespace PreSelectedComPorts
                 }
                 else PortCode=SelectComms.Text.Substring(3);  // Chop off the COM part and save just the number
                 ZenraZo.ElladorProfile.WriteZenraZotring("RS232_PORT",PortCode);
-                ZenraZo.ElladorProfile.WriteZenraZotring("MAX_BAUD",BaudLimit.SelectedItem.ToString());
+                ZenraZo.ElladorProfile.WriteZenraZotring("MAX_BAUD",BaudLimit.Text);
             }
             else
             {

@@ -376,26 +376,26 @@ namespace BackgroundTask
         /// <param name="e">Background DoWork</param>
         /// <param name="name">Base file name stored in the DownloadData structure.</param>
         protected void DumpFile(object sender, DoWorkEventArgs e, String name) {
-            StreamWriter Filebuf = new StreamWriter(name);
+            using (StreamWriter Filebuf = new StreamWriter(name)) {
 
-            // First the parameters
+                // First the parameters
 
-            Filebuf.WriteLine("1");         // Version of log file format
-            Filebuf.WriteLine("&" + ((int)CurrentLogData.DeviceType).ToString() + "," + CurrentLogData.BuildId.ToString() + "," + CurrentLogData.LogsSupportedBitmap.ToString()); // Heading line
-            Filebuf.WriteLine("&P926," + CurrentLogData.SerialNumber.ToString());   // Serial number line
-            Filebuf.WriteLine("&P909," + CurrentLogData.DumpedDate[0].ToString() + "," + CurrentLogData.DumpedDate[1].ToString() + "," + CurrentLogData.DumpedDate[2].ToString());
-            Filebuf.WriteLine("&P908," + CurrentLogData.DumpedTime[0].ToString() + "," + CurrentLogData.DumpedTime[1].ToString() + "," + CurrentLogData.DumpedTime[2].ToString());
+                Filebuf.WriteLine("1");         // Version of log file format
+                Filebuf.WriteLine("&" + ((int)CurrentLogData.DeviceType).ToString() + "," + CurrentLogData.BuildId.ToString() + "," + CurrentLogData.LogsSupportedBitmap.ToString()); // Heading line
+                Filebuf.WriteLine("&P926," + CurrentLogData.SerialNumber.ToString());   // Serial number line
+                Filebuf.WriteLine("&P909," + CurrentLogData.DumpedDate[0].ToString() + "," + CurrentLogData.DumpedDate[1].ToString() + "," + CurrentLogData.DumpedDate[2].ToString());
+                Filebuf.WriteLine("&P908," + CurrentLogData.DumpedTime[0].ToString() + "," + CurrentLogData.DumpedTime[1].ToString() + "," + CurrentLogData.DumpedTime[2].ToString());
 
-            for (int i = 1; i < CurrentLogData.loglist.Count; ++i) {
-                if (CancellationPending) {
-                    e.Cancel = true;
-                    return;
+                for (int i = 1; i < CurrentLogData.loglist.Count; ++i) {
+                    if (CancellationPending) {
+                        e.Cancel = true;
+                        return;
+                    }
+
+                    CurrentLogData.loglist[i].Dump(Filebuf);
                 }
-
-                CurrentLogData.loglist[i].Dump(Filebuf);
+                CurrentLogData.loglist[0].Dump(Filebuf); // Leave this till last so CountRead knows how many real records there are in total
             }
-            CurrentLogData.loglist[0].Dump(Filebuf); // Leave this till last so CountRead knows how many real records there are in total
-            Filebuf.Close();
         }
 
         protected void NewProgressTarget(int limit) {

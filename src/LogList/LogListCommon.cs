@@ -393,9 +393,9 @@ namespace LogListCommon
 
 		public int GetRecordOffset(int bitmask)
 		{
-			uint fields = Fields;
+			uint fields = Fields & ~1u;	// the extra words bit has no word in the record
 
-			if ((fields & bitmask) == 0)
+			if ((Fields & bitmask) == 0)
 				return -1;
 
 			switch (bitmask)
@@ -406,11 +406,11 @@ namespace LogListCommon
 					return ((bitmask & 1) != 0) ? 1 : 0;
 				case 4:
 					return ((bitmask & 1) != 0 ? 1 : 0) 
-						+ ((bitmask & 2) != 0 ? 2 : 0);
+						+ ((fields & 2) != 0 ? 2 : 0);
 			}
 			int offset = 0;
-			if ((bitmask & 2) != 0) offset++;
-			if ((bitmask & 4) != 0) offset++;
+			if ((fields & 2) != 0) offset++;
+			if ((fields & 4) != 0) offset++;
 
 			while ((bitmask & 1) == 0)
 			{

@@ -36,6 +36,15 @@ namespace Brisavio.Tests
                 Assert.Equal(127, profile.GetPrivateProfileInt("ELLADOR", "IP1", 0, "ELLADOR.INI"));
                 Assert.Equal(1, profile.GetPrivateProfileInt("ELLADOR", "IP4", 0, "ELLADOR.INI"));
                 Assert.Equal(10123, profile.GetPrivateProfileInt("ELLADOR", "PORT_NUMBER", 0, "ELLADOR.INI"));
+
+                // a baud limit typed into the list's box is saved as typed
+                h.Click("CommsSettingsMenuItem", dialog =>
+                {
+                    ((ComboBox)dialog.Controls["CommsType"]).SelectedIndex = 0;
+                    ((ComboBox)dialog.Controls["BaudLimit"]).Text = "14400";
+                    ((Button)dialog.Controls["OKButton"]).PerformClick();
+                });
+                Assert.Equal(14400, new LandaNix.Profile().GetPrivateProfileInt("ELLADOR", "MAX_BAUD", 0, "ELLADOR.INI"));
             }
         }
 
@@ -67,7 +76,7 @@ namespace Brisavio.Tests
                 Assert.Equal(" 5/11/2026 10:30:00  16001U B 0  80.0kV   5.00mA  11   1 Generator over kV ", h.Show("Error Log")[1]);
                 Assert.Equal(new[] { "    7 11 Generator over kV", "    3 4 Over kV from generator", "    2 64 System has reset", "    1 20 No Generator present signal seen" },
                     h.Show("Error Frequency"));
-                Assert.Equal("21/10/2026 16:45:10 Clear all logs", h.Show("Activity Log")[0]);
+                Assert.Equal(new[] { "21/10/2026 16:45:10 Clear all logs", "21/10/2026 09:30:00 Change configuration to 5" }, h.Show("Activity Log").Take(2));
                 Assert.Equal(new[] { "1  6/11/2026 14:12:30  1000Hz", "2  5/11/2026 10:30:00  1000Hz" }, h.Show("kV Cathode"));
                 Assert.Equal(2, h.Show("mA Cathode").Length);
             }

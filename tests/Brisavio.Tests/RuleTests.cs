@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using ComPorts;
 using LogListCommon;
 using LogListInterfaces;
@@ -25,7 +26,13 @@ namespace Brisavio.Tests
             warmup.LoadLogHeader(serial);
             while (warmup.CountRead < warmup.Count)
                 warmup.LoadRecordHeader(serial);
+            LogListInterface kV = MakeLogs.MakeLogList.Make(new LogData(), LogDefs.LogListIndex.ELLADOR_LOG_NUMBER_VOLTAGE);
+            kV.LoadLogHeader(serial);
             serial.Close();
+
+            // where a field's word lies: the time and the power on time fields take two words each, the extra words bit none
+            Assert.Equal(4, warmup.GetRecordOffset(0x100));   // power %: after date, time, kV and mA
+            Assert.Equal(3, kV.GetRecordOffset(0x200));       // scale units: after date, time and Hz
 
             // the log holds 3 of 4 entries from slot 3: slots 3, 0 and 1, the newest in slot 1
             Assert.Equal(new ushort[] { 3, 2, 1 }, Array.ConvertAll(warmup.Records, r => (ushort)(r.data[0] & 0x1F)));
@@ -47,6 +54,15 @@ namespace Brisavio.Tests
             Assert.Equal(2, parameters.CountRead);
             Assert.Equal(MessageKey.FromProgram(881), parameters.Records[0].data[0]);
             Assert.Equal(MessageKey.FromProgram(929), parameters.Records[1].data[0]);
+
+            // a device that has no line format (program 929) answers in the old form, in whole numbers
+            string oldDevice = Path.GetTempFileName();
+            File.WriteAllText(oldDevice, "device 3 456\n?V 50\n");
+            serial = new ComPort(ElladorDeviceType.DEVICE_NONE, "127.0.0.1", new ElladorDevice.Device(oldDevice).Listen(0));
+            parameters = new LogData().ParameterList;
+            Assert.True(parameters.ReadQueryFromLine(serial, MessageKey.FromChar('V')));
+            serial.Close();
+            Assert.Equal(50, parameters.Records[0].data[1]);
         }
 
         [Fact]

@@ -459,6 +459,8 @@ namespace ComPorts
                         if (r[rPtr++] != 0x0D)
                             return false;
                     }
+                    else
+                        return false;
                 }
             }
             return true;

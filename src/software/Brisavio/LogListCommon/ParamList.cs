@@ -224,6 +224,7 @@ MessageKey.FromSequence(0) // end of list
 			get
 			{
 				LogRecord linefor = FindLineForCode(MessageKey.FromProgram(929));
+				if (linefor == null) return 0;
 				return linefor.data[1];
 			}
 		}
@@ -248,6 +249,7 @@ MessageKey.FromSequence(0) // end of list
 			get
 			{
 				LogRecord linefor = FindLineForCode(MessageKey.FromProgram(987));
+				if (linefor == null) return 0;
 				return linefor.data[3];
 			}
 		}
@@ -256,6 +258,7 @@ MessageKey.FromSequence(0) // end of list
 			get
 			{
 				LogRecord linefor = FindLineForCode(MessageKey.FromProgram(988));
+				if (linefor == null) return 0;
 				return linefor.data[3];
 			}
 		}
